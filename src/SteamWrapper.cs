@@ -347,6 +347,11 @@ namespace SteamNet
             ReleaseNativeObjects();
         }
 
+        ~SteamWrapper()
+        {
+            Dispose(false);
+        }
+
         public void Dispose()
         {
             Dispose(true);
