@@ -148,7 +148,7 @@ namespace SteamNet
 
         public static bool requestLeaderboardIndex(CLeaderboards* p, int index)
         {
-            if (index < 0 || index >= CLeaderboards.Capacity)
+            if (!InTable(index))
             {
                 return false;
             }
@@ -162,9 +162,14 @@ namespace SteamNet
             });
         }
 
+        private static bool InTable(int index)
+        {
+            return index >= 0 && index < CLeaderboards.Capacity;
+        }
+
         public static void updateScore(CLeaderboards* p, int lbIndex, int scoreValue)
         {
-            if (lbIndex >= 0 && lbIndex < CLeaderboards.Capacity && p->m_handles[lbIndex] != 0)
+            if (InTable(lbIndex) && p->m_handles[lbIndex] != 0)
             {
                 SteamUserStats.UploadLeaderboardScore(p->m_handles[lbIndex], scoreValue);
             }

@@ -66,11 +66,13 @@ namespace Steamworks
         {
             return SteamAPI.Queue(() =>
             {
-                if (!leaderboards.Contains(name))
+                int index = leaderboards.IndexOf(name);
+                if (index < 0)
                 {
                     leaderboards.Add(name);
+                    index = leaderboards.Count - 1;
                 }
-                onFound((ulong)leaderboards.IndexOf(name) + 1);
+                onFound((ulong)index + 1);
             });
         }
 
