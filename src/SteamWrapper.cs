@@ -27,9 +27,8 @@ namespace SteamNet
             m_steamOk = false;
             // If Init fails, neither native object is created, both pointers stay null, and every
             // guarded call below returns false.
-            bool flag = NativeMethods.SteamAPI_Init();
-            m_steamOk = flag;
-            if (flag)
+            m_steamOk = NativeMethods.SteamAPI_Init();
+            if (m_steamOk)
             {
                 // The block is constructed in place. If construction throws, only the raw
                 // allocation is freed, because no object exists yet to destroy. If new returns
@@ -46,7 +45,7 @@ namespace SteamNet
                 {
                     if (!statsConstructed)
                     {
-                        NativeMethods.delete((void*)ptr);
+                        NativeMethods.delete(ptr);
                     }
                 }
                 m_statsAndAchievments = statsAndAchievments;
@@ -64,7 +63,7 @@ namespace SteamNet
                 {
                     if (!leaderboardsConstructed)
                     {
-                        NativeMethods.delete((void*)leaderboards);
+                        NativeMethods.delete(leaderboards);
                     }
                 }
                 m_leaderboards = leaderboards2;
@@ -172,11 +171,11 @@ namespace SteamNet
             }
             set
             {
-                CStatsAndAchievements* statsAndAchievments;
+                CStatsAndAchievements* statsAndAchievments = m_statsAndAchievments;
                 // Writes are dropped silently when the native object is absent. Otherwise the
                 // change is flagged for storing and stored at once, so each assignment makes a
                 // store call.
-                if ((statsAndAchievments = m_statsAndAchievments) != null)
+                if (statsAndAchievments != null)
                 {
                     statsAndAchievments->m_glideTime = value;
                     statsAndAchievments->m_storeStats = 1;
@@ -197,8 +196,8 @@ namespace SteamNet
             }
             set
             {
-                CStatsAndAchievements* statsAndAchievments;
-                if ((statsAndAchievments = m_statsAndAchievments) != null)
+                CStatsAndAchievements* statsAndAchievments = m_statsAndAchievments;
+                if (statsAndAchievments != null)
                 {
                     statsAndAchievments->m_singTime = value;
                     statsAndAchievments->m_storeStats = 1;
@@ -219,8 +218,8 @@ namespace SteamNet
             }
             set
             {
-                CStatsAndAchievements* statsAndAchievments;
-                if ((statsAndAchievments = m_statsAndAchievments) != null)
+                CStatsAndAchievements* statsAndAchievments = m_statsAndAchievments;
+                if (statsAndAchievments != null)
                 {
                     statsAndAchievments->m_stuckTime = value;
                     statsAndAchievments->m_storeStats = 1;
@@ -241,8 +240,8 @@ namespace SteamNet
             }
             set
             {
-                CStatsAndAchievements* statsAndAchievments;
-                if ((statsAndAchievments = m_statsAndAchievments) != null)
+                CStatsAndAchievements* statsAndAchievments = m_statsAndAchievments;
+                if (statsAndAchievments != null)
                 {
                     statsAndAchievments->m_bounceCount = value;
                     statsAndAchievments->m_storeStats = 1;
@@ -263,8 +262,8 @@ namespace SteamNet
             }
             set
             {
-                CStatsAndAchievements* statsAndAchievments;
-                if ((statsAndAchievments = m_statsAndAchievments) != null)
+                CStatsAndAchievements* statsAndAchievments = m_statsAndAchievments;
+                if (statsAndAchievments != null)
                 {
                     statsAndAchievments->m_dashCount = value;
                     statsAndAchievments->m_storeStats = 1;
@@ -285,8 +284,8 @@ namespace SteamNet
             }
             set
             {
-                CStatsAndAchievements* statsAndAchievments;
-                if ((statsAndAchievments = m_statsAndAchievments) != null)
+                CStatsAndAchievements* statsAndAchievments = m_statsAndAchievments;
+                if (statsAndAchievments != null)
                 {
                     statsAndAchievments->m_backCount = value;
                     statsAndAchievments->m_storeStats = 1;
@@ -321,14 +320,14 @@ namespace SteamNet
             if (statsAndAchievments != null)
             {
                 NativeMethods.destroyStatsAndAchievements(statsAndAchievments);
-                NativeMethods.delete((void*)statsAndAchievments);
+                NativeMethods.delete(statsAndAchievments);
                 m_statsAndAchievments = null;
             }
             CLeaderboards* leaderboards = m_leaderboards;
             if (leaderboards != null)
             {
                 NativeMethods.destroyLeaderboards(leaderboards);
-                NativeMethods.delete((void*)leaderboards);
+                NativeMethods.delete(leaderboards);
                 m_leaderboards = null;
             }
             GC.SuppressFinalize(this);
@@ -364,14 +363,14 @@ namespace SteamNet
             if (statsAndAchievments != null)
             {
                 NativeMethods.destroyStatsAndAchievements(statsAndAchievments);
-                NativeMethods.delete((void*)statsAndAchievments);
+                NativeMethods.delete(statsAndAchievments);
                 m_statsAndAchievments = null;
             }
             CLeaderboards* leaderboards = m_leaderboards;
             if (leaderboards != null)
             {
                 NativeMethods.destroyLeaderboards(leaderboards);
-                NativeMethods.delete((void*)leaderboards);
+                NativeMethods.delete(leaderboards);
                 m_leaderboards = null;
             }
         }
