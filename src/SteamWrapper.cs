@@ -33,40 +33,40 @@ namespace SteamNet
                 // The block is constructed in place. If construction throws, only the raw
                 // allocation is freed, because no object exists yet to destroy. If new returns
                 // null, the field stays null.
-                CStatsAndAchievements* ptr = (CStatsAndAchievements*)NativeMethods.@new(128u);
+                CStatsAndAchievements* statsBlock = (CStatsAndAchievements*)NativeMethods.@new(128u);
                 CStatsAndAchievements* statsAndAchievments;
                 bool statsConstructed = false;
                 try
                 {
-                    statsAndAchievments = ptr != null ? NativeMethods.constructStatsAndAchievements(ptr) : null;
+                    statsAndAchievments = statsBlock != null ? NativeMethods.constructStatsAndAchievements(statsBlock) : null;
                     statsConstructed = true;
                 }
                 finally
                 {
                     if (!statsConstructed)
                     {
-                        NativeMethods.delete(ptr);
+                        NativeMethods.delete(statsBlock);
                     }
                 }
                 m_statsAndAchievments = statsAndAchievments;
 
                 // The leaderboards object follows the same rules as the stats object above.
-                CLeaderboards* leaderboards = (CLeaderboards*)NativeMethods.@new(104u);
-                CLeaderboards* leaderboards2;
+                CLeaderboards* leaderboardsBlock = (CLeaderboards*)NativeMethods.@new(104u);
+                CLeaderboards* leaderboards;
                 bool leaderboardsConstructed = false;
                 try
                 {
-                    leaderboards2 = leaderboards != null ? NativeMethods.constructLeaderboards(leaderboards) : null;
+                    leaderboards = leaderboardsBlock != null ? NativeMethods.constructLeaderboards(leaderboardsBlock) : null;
                     leaderboardsConstructed = true;
                 }
                 finally
                 {
                     if (!leaderboardsConstructed)
                     {
-                        NativeMethods.delete(leaderboards);
+                        NativeMethods.delete(leaderboardsBlock);
                     }
                 }
-                m_leaderboards = leaderboards2;
+                m_leaderboards = leaderboards;
             }
         }
 
@@ -294,14 +294,14 @@ namespace SteamNet
             }
         }
 
-        protected void raise_LogEvent(int value0)
+        protected void raise_LogEvent(int i)
         {
             // Copying to a local first means a handler removed on another thread between the check
             // and the call cannot turn the call into a null invoke.
             LogEventHandler logEvent = logEventHandler;
             if (logEvent != null)
             {
-                logEvent(value0);
+                logEvent(i);
             }
         }
 
