@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using System.Runtime.ExceptionServices;
 
 namespace SteamNet
 {
@@ -333,7 +332,6 @@ namespace SteamNet
             GC.SuppressFinalize(this);
         }
 
-        [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
             // The disposing path shuts down the platform link and frees the native objects. The
